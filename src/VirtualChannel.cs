@@ -88,7 +88,7 @@ namespace Citrix.Cps.Wfapi
         /// </summary>
         public byte[] QueryClientData()
         {
-            IntPtr pq = Marshal.AllocHGlobal(4);
+            IntPtr pq = Marshal.AllocHGlobal(IntPtr.Size);
             IntPtr pl = Marshal.AllocHGlobal(4);
             int ok = UnsafeNativeMethods.WFVirtualChannelQuery(m_channelHandle, 0, pq, pl);
             // Taken before the frees below, so the exception reports the query's own error.

@@ -71,6 +71,49 @@ namespace Citrix.Cps.Wfapi.IcaDataTypes
         {
             return !(left == right);
         }
+
+        public void InitByByteArray(Byte[] data, Int32 startIndex)
+        {
+            ByteCount = BitConverter.ToUInt16(data, startIndex);
+            ModuleCount = data[startIndex + 2];
+            ModuleType = data[startIndex + 3];
+            VersionLowest = data[startIndex + 4];
+            VersionHighest = data[startIndex + 5];
+            for (Int32 i = 0; i < 13; i++)
+                ModuleName[i] = data[startIndex + 6 + i];
+            for (Int32 i = 0; i < 9; i++)
+                HostModuleName[i] = data[startIndex + 19 + i];
+            ModuleDate = BitConverter.ToUInt16(data, startIndex + 28);
+            ModuleTime = BitConverter.ToUInt16(data, startIndex + 30);
+            ModuleSize = BitConverter.ToUInt32(data, startIndex + 32);
+        }
+
+        public Byte[] ToByteArray()
+        {
+            Byte[] data = new Byte[36];
+            Byte[] temp = BitConverter.GetBytes(ByteCount);
+            data[0] = temp[0];
+            data[1] = temp[1];
+            data[2] = ModuleCount;
+            data[3] = ModuleType;
+            data[4] = VersionLowest;
+            data[5] = VersionHighest;
+            for (Int32 i = 0; i < 13; i++)
+                data[i + 6] = ModuleName[i];
+            for (Int32 i = 0; i < 9; i++)
+                data[i + 19] = HostModuleName[i];
+            temp = BitConverter.GetBytes(ModuleDate);
+            data[28] = temp[0];
+            data[29] = temp[1];
+            temp = BitConverter.GetBytes(ModuleTime);
+            data[30] = temp[0];
+            data[31] = temp[1];
+            temp = BitConverter.GetBytes(ModuleSize);
+            for (Int32 i = 0; i < 4; i++)
+                data[i + 32] = temp[i];
+
+            return data;
+        }
     }
 
     [CLSCompliant(false)]
@@ -282,6 +325,29 @@ namespace Citrix.Cps.Wfapi.IcaDataTypes
         public static bool operator !=(VirtualDriverFlow left, VirtualDriverFlow right)
         {
             return !(left.BandwidthQuota == right.BandwidthQuota && left.FlowType == right.FlowType) || left.Flow != right.Flow;
+        }
+
+        public void InitByByteArray(Byte[] data, Int32 startIndex)
+        {
+            BandwidthQuota = data[startIndex];
+            FlowType = data[startIndex + 1];
+            Padding[0] = data[startIndex + 2];
+            Padding[1] = data[startIndex + 3];
+            Flow.InitByByteArray(data, startIndex + 4);
+        }
+
+        public Byte[] ToByteArray()
+        {
+            Byte[] data = new Byte[8];
+            data[0] = BandwidthQuota;
+            data[1] = FlowType;
+            data[2] = Padding[0];
+            data[3] = Padding[1];
+            Byte[] temp = Flow.ToByteArray();
+            for (Int32 i = 0; i < 4; i++)
+                data[i + 4] = temp[i];
+
+            return data;
         }
     }
 
