@@ -68,9 +68,7 @@ int WFVirtualChannelQuery(void *channelHandle, int queryType, void **buffer, uns
     {
         return 0;
     }
-    fseek(file, 0, SEEK_END);
-    size = ftell(file);
-    rewind(file);
+    size = FileSize(channelHandle, "client");
     *buffer = malloc(size > 0 ? size : 1);
     *bytesRead = (unsigned int)fread(*buffer, 1, size, file);
     fclose(file);
