@@ -46,7 +46,7 @@ namespace Citrix.Cps.Wfapi
             // leaks nothing.
             if (lastError != 0)
             {
-                throw new ArgumentNullException(String.Format(CultureInfo.CurrentCulture, "Failed to open virtual channel, error code {0}", lastError));
+                throw new IOException(String.Format(CultureInfo.CurrentCulture, "Failed to open virtual channel, error code {0}", lastError));
             }
         }
 

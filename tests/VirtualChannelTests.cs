@@ -83,7 +83,7 @@ namespace VirtualChannelTests
         public void OpenFailsOnANullNameOrAMissingChannel()
         {
             Assert.Throws<ArgumentNullException>(() => new VirtualChannel(105, null));
-            var error = Assert.Throws<ArgumentNullException>(() => new VirtualChannel(105, "NONE"));
+            var error = Assert.Throws<IOException>(() => new VirtualChannel(105, "NONE"));
             Assert.Contains("error code 2", error.Message);
         }
 
