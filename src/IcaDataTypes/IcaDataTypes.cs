@@ -253,7 +253,7 @@ namespace Citrix.Cps.Wfapi.IcaDataTypes
                 return false;
             }
             var other = (VirtualDriverFlowUnion)obj;
-            return Delay.Equals((object)other.Delay);
+            return Delay.Equals(other.Delay);
         }
 
         public override int GetHashCode()
@@ -263,12 +263,12 @@ namespace Citrix.Cps.Wfapi.IcaDataTypes
 
         public static bool operator ==(VirtualDriverFlowUnion left, VirtualDriverFlowUnion right)
         {
-            return left.Delay.Equals((object)right.Delay);
+            return left.Delay.Equals(right.Delay);
         }
 
         public static bool operator !=(VirtualDriverFlowUnion left, VirtualDriverFlowUnion right)
         {
-            return !left.Delay.Equals((object)right.Delay);
+            return !left.Delay.Equals(right.Delay);
         }
 
         public void InitByByteArray(Byte[] data, Int32 startIndex)
@@ -309,7 +309,7 @@ namespace Citrix.Cps.Wfapi.IcaDataTypes
             }
             var other = (VirtualDriverFlow)obj;
             // Padding takes no part in equality.
-            return BandwidthQuota == other.BandwidthQuota && FlowType == other.FlowType && Flow.Equals((object)other.Flow);
+            return BandwidthQuota == other.BandwidthQuota && FlowType == other.FlowType && Flow.Equals(other.Flow);
         }
 
         public override int GetHashCode()
