@@ -77,7 +77,7 @@ namespace Citrix.Cps.Wfapi.VelvodorConnection
 
         public Byte[] ToByteArray()
         {
-            Byte[] data = new Byte[BelveZoResponsePacket.PACKET_SIZE];
+            Byte[] data = new Byte[PACKET_SIZE];
             Byte[] temp = BitConverter.GetBytes(Signature);
             data[0] = temp[0];
             data[1] = temp[1];
